@@ -18,7 +18,6 @@ namespace eXtendedLogging
     public class SqlServerStandIn : IDisposable
     {
         // Message types
-        const byte SqlBatch = 0x01;
         const byte Rpc = 0x03;
         const byte TabularResult = 0x04;
         const byte Attention = 0x06;
@@ -202,7 +201,7 @@ namespace eXtendedLogging
             // Skip ALL_HEADERS, whose first field is its own length
             reader.BaseStream.Position = reader.ReadUInt32();
 
-            // Procedure name, or a procedure ID
+            // Procedure name, or a procedure ID, then the option flags
             ushort nameLength = reader.ReadUInt16();
             string procedure = nameLength == 0xFFFF ? "#" + reader.ReadUInt16() : ReadUnicode(reader, nameLength);
             reader.ReadUInt16();
