@@ -38,7 +38,7 @@ GO
 -- Inserts a log whose start and last update are now; returns its LOG row.
 CREATE PROCEDURE dbo.sp_eXtended_Logging_Insert_LOG
     @LogName nvarchar(200),
-    @RetentionDurationInMonth nvarchar(2),
+    @RetentionDurationInMonth nvarchar(200),
     @LogDescription nvarchar(max),
     @CustomField01 nvarchar(max),
     @CustomField02 nvarchar(max)

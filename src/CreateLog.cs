@@ -100,9 +100,9 @@ namespace eXtendedLogging
                 // Set Orchestration Inputs
                 string logName = request.Inputs["Log Name"].AsString();
                 string retentionDurationInMonth = request.Inputs["Retention duration in month"].AsString();
-                string logDescription = request.Inputs["Log Description"].AsString();
-                string customField01 = request.Inputs["Custom Field 01"].AsString();
-                string customField02 = request.Inputs["Custom Field 02"].AsString();
+                string logDescription = request.Inputs.Contains("Log Description") ? request.Inputs["Log Description"].AsString() : "";
+                string customField01 = request.Inputs.Contains("Custom Field 01") ? request.Inputs["Custom Field 01"].AsString() : "";
+                string customField02 = request.Inputs.Contains("Custom Field 02") ? request.Inputs["Custom Field 02"].AsString() : "";
                 // Reordering these Add calls changes which value lands in which column.
                 logInfo.Add(logName);
                 logInfo.Add(retentionDurationInMonth);

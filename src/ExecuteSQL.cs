@@ -51,8 +51,6 @@ namespace eXtendedLogging
             {
                 // Parameters
                 String _logName = parameters[0];
-                // Retention is sent as NVARCHAR(2), so more than two characters are cut off; "120"
-                // arrives as "12".
                 String _retentionDurationInMonth = parameters[1];
                 String _description = parameters[2];
                 String _customField01 = parameters[3];
@@ -73,7 +71,7 @@ namespace eXtendedLogging
                 pLogName.Value = _logName;
 
                 // Add RetentionDurationInMonth Parameter
-                SqlParameter pRetentionDurationInMonth = sqlComm.Parameters.Add("@RetentionDurationInMonth", SqlDbType.NVarChar, 2);
+                SqlParameter pRetentionDurationInMonth = sqlComm.Parameters.Add("@RetentionDurationInMonth", SqlDbType.NVarChar, 200);
                 pRetentionDurationInMonth.Direction = ParameterDirection.Input;
                 pRetentionDurationInMonth.Value = _retentionDurationInMonth;
 
@@ -102,8 +100,8 @@ namespace eXtendedLogging
                     Results.Add(sqlReader.GetString(0));
                 }
 
-                // Close runs only on the success path; when an exception is thrown the connection
-                // and reader stay open.
+                // Close the connection and reader; the catch below closes them when an exception
+                // is thrown.
                 if (sqlConn != null)
                     sqlConn.Close();
 
@@ -114,6 +112,13 @@ namespace eXtendedLogging
             }
             catch (Exception ex)
             {
+                // Close the connection and reader before the error goes on
+                if (sqlConn != null)
+                    sqlConn.Close();
+
+                if (sqlReader != null)
+                    sqlReader.Close();
+
                 throw;
             }
         }
@@ -236,6 +241,13 @@ namespace eXtendedLogging
             }
             catch (Exception ex)
             {
+                // Close the connection and reader before the error goes on
+                if (sqlConn != null)
+                    sqlConn.Close();
+
+                if (sqlReader != null)
+                    sqlReader.Close();
+
                 throw;
             }
         }
@@ -284,6 +296,13 @@ namespace eXtendedLogging
             }
             catch (Exception ex)
             {
+                // Close the connection and reader before the error goes on
+                if (sqlConn != null)
+                    sqlConn.Close();
+
+                if (sqlReader != null)
+                    sqlReader.Close();
+
                 throw;
             }
         }
@@ -323,6 +342,13 @@ namespace eXtendedLogging
             }
             catch (Exception ex)
             {
+                // Close the connection and reader before the error goes on
+                if (sqlConn != null)
+                    sqlConn.Close();
+
+                if (sqlReader != null)
+                    sqlReader.Close();
+
                 throw;
             }
         }

@@ -115,10 +115,10 @@ namespace eXtendedLogging
                 string status = request.Inputs["Status"].AsString();
                 string endStatusCode = request.Inputs["End Status Code"].AsString();
                 string endStatusDesc = request.Inputs["End Status Description"].AsString();
-                string customField01 = request.Inputs["Custom Field 01"].AsString();
-                string customField02 = request.Inputs["Custom Field 02"].AsString();
-                string customField03 = request.Inputs["Custom Field 03"].AsString();
-                string customField04 = request.Inputs["Custom Field 04"].AsString();
+                string customField01 = request.Inputs.Contains("Custom Field 01") ? request.Inputs["Custom Field 01"].AsString() : "";
+                string customField02 = request.Inputs.Contains("Custom Field 02") ? request.Inputs["Custom Field 02"].AsString() : "";
+                string customField03 = request.Inputs.Contains("Custom Field 03") ? request.Inputs["Custom Field 03"].AsString() : "";
+                string customField04 = request.Inputs.Contains("Custom Field 04") ? request.Inputs["Custom Field 04"].AsString() : "";
                 // Adding, removing or reordering entries here shifts every later value into the
                 // wrong column on the SQL side.
                 stepInfo.Add(logID);

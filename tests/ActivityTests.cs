@@ -105,6 +105,9 @@ namespace eXtendedLogging
             Assert.Equal("Nightly backup", log.Log_Name);
             Assert.Equal(3, log.retention_Duration_In_Month);
             Assert.Equal(log.Start_DateTime, log.LastUpdate_DateTime);
+            // Optional inputs left out are logged empty; a retention of three digits is kept whole
+            Assert.Equal("", log.Custom_Field_02);
+            Assert.Equal(120, CreateLog("Archive", "120").retention_Duration_In_Month);
         }
 
         [Fact]
@@ -121,6 +124,7 @@ namespace eXtendedLogging
             Assert.Equal(new DateTime(2026, 12, 1, 10, 5, 0), step.Activity_End_DateTime);
             Assert.Equal("Copied", step.End_Status_Description);
             Assert.Equal("tape", step.Custom_Field_04);
+            Assert.Equal("", step.Custom_Field_01);
         }
 
         [Fact]

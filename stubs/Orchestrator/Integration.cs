@@ -193,7 +193,7 @@ namespace Microsoft.SystemCenter.Orchestrator.Integration
     }
 
     /// <summary>
-    /// Input values by input name; an input that was not given reads as empty text.
+    /// Input values by input name; the host hands on no value for an input that was not given.
     /// </summary>
     public class ActivityInputValues
     {
@@ -204,12 +204,17 @@ namespace Microsoft.SystemCenter.Orchestrator.Integration
             this.values = values;
         }
 
+        public bool Contains(string name)
+        {
+            return values.ContainsKey(name);
+        }
+
         public ActivityInputValue this[string name]
         {
             get
             {
-                // Missing inputs read as empty text
-                return new ActivityInputValue(values.TryGetValue(name, out string value) ? value : "");
+                // Reading an input that was not given throws KeyNotFoundException
+                return new ActivityInputValue(values[name]);
             }
         }
     }
