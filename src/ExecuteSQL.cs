@@ -138,9 +138,7 @@ namespace eXtendedLogging
                 String _Runbook_Server_Name = parameters[2];
                 String _ActivityName = parameters[3];
                 String _ActivityStartDateTime = parameters[4];
-                // This sixth item is sent as the end time even though the local name says
-                // otherwise.
-                String _ActivityStartEndTime = parameters[5];
+                String _ActivityEndDateTime = parameters[5];
                 String _Status = parameters[6];
                 String _EndStatusCode = parameters[7];
                 String _EndStatusDescription = parameters[8];
@@ -186,7 +184,7 @@ namespace eXtendedLogging
                 // Add ActivityEndDateTime Parameter
                 SqlParameter pActivityEndDateTime = sqlComm.Parameters.Add("@ActivityEndDateTime", SqlDbType.NVarChar, 200);
                 pActivityEndDateTime.Direction = ParameterDirection.Input;
-                pActivityEndDateTime.Value = _ActivityStartEndTime;
+                pActivityEndDateTime.Value = _ActivityEndDateTime;
 
                 // Add Status Parameter
                 SqlParameter pStatus = sqlComm.Parameters.Add("@Status", SqlDbType.NVarChar, 50);
