@@ -13,7 +13,6 @@ namespace eXtendedLogging
         {
             try
             {
-                string strConnection = "";
                 SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
                 // Null server or database names become empty strings because the builder throws
                 // when one of its properties is set to null.
@@ -30,9 +29,7 @@ namespace eXtendedLogging
                     builder.Password = sqlPassword ?? "";
                 }
 
-                strConnection = builder.ConnectionString;
-
-                return strConnection;
+                return builder.ConnectionString;
             }
             catch (Exception ex)
             {

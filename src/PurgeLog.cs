@@ -73,10 +73,8 @@ namespace eXtendedLogging
 
                 // Call Purge Routine
                 var sqlService = new ExecuteSQL();
-                // The empty list is replaced at once by the list the procedure returns; an empty
-                // result publishes no rows.
-                List<string> results = new List<string>();
-                results = sqlService.PurgeLogSQLResults(sqlServer, sqlDB, sqlTrustedConnection, sqlUserID, sqlPassword);
+                // An empty result publishes no rows.
+                List<string> results = sqlService.PurgeLogSQLResults(sqlServer, sqlDB, sqlTrustedConnection, sqlUserID, sqlPassword);
 
                 // Publish results as correlated data
                 IEnumerable data = GetLogData(results);
